@@ -1,0 +1,165 @@
+using System;
+using System.IO;
+using System.Net.Sockets;
+
+namespace FalloutClient
+{
+    /// <summary>
+    /// available means no player holds the character, and taken means this client holds it. When
+    /// both are false, another player holds it.
+    /// </summary>
+    class ControllableChar
+    {
+        public readonly int pid;
+        public bool available;
+        public bool taken;
+
+        public ControllableChar(int pid)
+        {
+            this.pid = pid;
+            this.available = true;
+        }
+    }
+
+    class Connection
+    {
+        TcpClient client;
+        NetworkStream stream;
+        BinaryReader br;
+        BinaryWriter bw;
+
+        readonly byte[] buffer = new byte[1];
+
+        readonly int width;
+        readonly int height;
+
+        public int Width { get { return this.width; } }
+        public int Height { get { return this.height; } }
+
+        /// <summary>
+        /// Written by the read callback on a pool thread and read by the UI timer. None means no
+        /// type byte has arrived yet.
+        /// </summary>
+        volatile DataTypeRecv waitingData;
+
+        public DataTypeRecv WaitingData { get { return this.waitingData; } }
+
+        public readonly ControllableChar[] chars;
+
+        /// <summary>
+        /// A type is published only when a full byte arrived; otherwise the one-byte read is issued
+        /// again.
+        /// </summary>
+        private void RecieveData(IAsyncResult result)
+        {
+            int count = this.stream.EndRead(result);
+            if (count == 1)
+                this.waitingData = (DataTypeRecv)this.buffer[0];
+            else
+                this.stream.BeginRead(this.buffer, 0, 1,
+                    this.RecieveData, null);
+        }
+
+        /// <summary>
+        /// The handshake is Int16 width, Int16 height, a one-byte character count, then one UInt16
+        /// pid per character. The first async read starts only after it, so handshake bytes are
+        /// never taken as a type byte.
+        /// </summary>
+        public Connection(string address, string port)
+        {
+            int p;
+            if (!int.TryParse(port, out p))
+                throw new ArgumentException("port");
+            this.client = new TcpClient(address, p);
+            this.stream = this.client.GetStream();
+            this.br = new BinaryReader(this.stream);
+            this.bw = new BinaryWriter(this.stream);
+            this.width = this.br.ReadInt16();
+            this.height = this.br.ReadInt16();
+            if (this.width <= 0 || this.height <= 0)
+                throw new InvalidDataException("Invalid screen size");
+            // Read from the stream directly so that -1 marks a closed connection.
+            int charCount = this.stream.ReadByte();
+            if (charCount < 0)
+                throw new EndOfStreamException();
+            this.chars = new ControllableChar[charCount];
+            for (int i = 0; i < this.chars.Length; i++)
+            {
+                this.chars[i] = new ControllableChar(
+                    this.br.ReadUInt16());
+            }
+            this.stream.BeginRead(this.buffer, 0, 1,
+                this.RecieveData, null);
+        }
+
+        public void Close()
+        {
+            // Reset so the timer sees nothing pending after close.
+            this.waitingData = DataTypeRecv.None;
+            this.stream.Close();
+            this.client.Close();
+            stream = null;
+            client = null;
+        }
+
+        public void WriteDataType(DataTypeSend type)
+        {
+            this.stream.WriteByte((byte)type);
+        }
+
+        public void WriteByte(byte b)
+        {
+            this.bw.Write(b);
+        }
+
+        public void WriteInt16(Int16 value)
+        {
+            this.bw.Write(value);
+        }
+
+        /// <summary>
+        /// NetworkStream.Read may return fewer bytes than asked, so it loops until the buffer is
+        /// full.
+        /// </summary>
+        public void Read(byte[] buffer)
+        {
+            int offset = 0;
+            while (offset < buffer.Length)
+                offset += stream.Read(buffer, offset, buffer.Length - offset);
+        }
+
+        public void Read(byte[] buffer, int offset, int length)
+        {
+            int position = 0;
+            while (position < length)
+                position += stream.Read(buffer, offset + position, length - position);
+        }
+
+        public int ReadByte()
+        {
+            return this.stream.ReadByte();
+        }
+
+        public int ReadShort()
+        {
+            return this.br.ReadInt16();
+        }
+
+        public int ReadInt()
+        {
+            return this.br.ReadInt32();
+        }
+
+        public UInt32 ReadUInt()
+        {
+            return this.br.ReadUInt32();
+        }
+
+        public void RestartAsync()
+        {
+            this.waitingData = DataTypeRecv.None;
+            this.stream.BeginRead(this.buffer, 0, 1,
+                this.RecieveData, null);
+        }
+    }
+}

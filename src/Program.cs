@@ -1,0 +1,25 @@
+using System;
+using System.Windows.Forms;
+
+namespace FalloutClient
+{
+    static class Program
+    {
+        /// <summary>
+        /// The main entry point for the application.
+        /// </summary>
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            ConnectionForm cf = new ConnectionForm();
+            Application.Run(cf);
+            // The main form opens only when the connection form closed after a successful connect;
+            // closing it any other way ends the program.
+            if (ConnectionForm.Result != null)
+                Application.Run(new MainForm(ConnectionForm.Result));
+        }
+    }
+}
