@@ -40,7 +40,7 @@ namespace FalloutClient
         /// Written by the read callback on a pool thread and read by the UI timer. None means no
         /// type byte has arrived yet.
         /// </summary>
-        volatile DataTypeRecv waitingData;
+        volatile DataTypeRecv waitingData = DataTypeRecv.None;
 
         public DataTypeRecv WaitingData { get { return this.waitingData; } }
 
