@@ -162,7 +162,7 @@ namespace FalloutClient
                         // The pid is shown as four hex digits, matching the PID column of the
                         // character list.
                         int pid = connection.ReadShort();
-                        Text = "Falout: Your move! (" + pid.ToString("x4");
+                        Text = "Fallout: Your move! (" + pid.ToString("x4") + ")";
                         SendingMouse = true;
                     }
                     break;
