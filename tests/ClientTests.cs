@@ -63,7 +63,7 @@ namespace FalloutClient.Tests
         [Fact]
         public void ConnectSavesTheSettingsAndOpensTheMainWindow()
         {
-            using (Server server = new Server(Server.Handshake(160, 96, 62)))
+            using (Server server = new Server(Server.Handshake(160, 96, 62, 0x1234)))
             {
                 ConnectionForm form = new ConnectionForm();
                 form.Show();
@@ -71,7 +71,10 @@ namespace FalloutClient.Tests
                 form.Controls["tbPort"].Text = server.Port;
                 ((Button)form.Controls["bConnect"]).PerformClick();
                 Assert.True(form.IsDisposed);
-                MainForm main = server.Open(ConnectionForm.Result);
+                Connection connection = ConnectionForm.Result;
+                Assert.Equal(new[] { 62, 0x1234 }, connection.chars.Select(c => c.pid));
+                Assert.All(connection.chars, c => Assert.True(c.available && !c.taken));
+                MainForm main = server.Open(connection);
                 Assert.Equal(new Size(160, 96), main.ClientSize);
                 Assert.Equal("003e", CharList().Items[0].Text);
                 using (ConnectionForm again = new ConnectionForm())
@@ -79,19 +82,6 @@ namespace FalloutClient.Tests
                     Assert.Equal("127.0.0.1", again.Controls["tbIP"].Text);
                     Assert.Equal(server.Port, again.Controls["tbPort"].Text);
                 }
-            }
-        }
-
-        [Fact]
-        public void HandshakeGivesTheScreenSizeAndTheCharacters()
-        {
-            using (Server server = new Server(Server.Handshake(640, 480, 62, 0x1234)))
-            {
-                Connection connection = server.Connect();
-                Assert.Equal(640, connection.Width);
-                Assert.Equal(480, connection.Height);
-                Assert.Equal(new[] { 62, 0x1234 }, connection.chars.Select(c => c.pid));
-                Assert.All(connection.chars, c => Assert.True(c.available && !c.taken));
             }
         }
 

@@ -20,7 +20,6 @@ namespace FalloutClient.Tests
         readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         readonly Task<TcpClient> accepted;
         TcpClient peer;
-        Connection connection;
         public BinaryWriter Out;
         public BinaryReader In;
 
@@ -57,27 +56,17 @@ namespace FalloutClient.Tests
             get { return ((IPEndPoint)this.listener.LocalEndpoint).Port.ToString(); }
         }
 
-        public Connection Connect()
+        /// <summary>
+        /// Takes the client's side of the connection and opens the main window on it, as
+        /// Program.Main does.
+        /// </summary>
+        public MainForm Open(Connection connection)
         {
-            return this.Accept(new Connection("127.0.0.1", this.Port));
-        }
-
-        public Connection Accept(Connection connection)
-        {
-            this.connection = connection;
             this.peer = this.accepted.Result;
             this.peer.GetStream().ReadTimeout = 5000;
             this.Out = new BinaryWriter(this.peer.GetStream());
             this.In = new BinaryReader(this.peer.GetStream());
-            return connection;
-        }
-
-        /// <summary>
-        /// Opens the main window on the connection, as Program.Main does.
-        /// </summary>
-        public MainForm Open(Connection connection)
-        {
-            MainForm form = new MainForm(this.Accept(connection));
+            MainForm form = new MainForm(connection);
             form.Show();
             return form;
         }
@@ -129,17 +118,15 @@ namespace FalloutClient.Tests
         }
 
         /// <summary>
-        /// Ends with Exit, so that no read of the client's is pending when the sockets close.
+        /// Ends with Exit, so that the client closes its side with no read pending.
         /// </summary>
         public void Dispose()
         {
-            if (this.connection != null)
+            if (this.peer != null)
             {
                 if (!this.Closed)
                     this.Out.Write((byte)DataTypeRecv.Exit);
-                Pump(() => this.Closed || this.connection.WaitingData == DataTypeRecv.Exit);
-                if (!this.Closed)
-                    this.connection.Close();
+                Pump(() => this.Closed);
                 this.peer.Close();
             }
             else if (this.accepted.IsCompleted)
