@@ -43,6 +43,7 @@ namespace FalloutClient.Tests
         [Fact]
         public void StartShowsTheDefaultsOrWhatTheSettingsHold()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
             File.Delete(SavePath);
             using (ConnectionForm form = new ConnectionForm())
             {
@@ -50,7 +51,6 @@ namespace FalloutClient.Tests
                 Assert.Equal("4244", form.Controls["tbPort"].Text);
             }
             // A file that ends after the address keeps the default port.
-            Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
             using (BinaryWriter bw = new BinaryWriter(File.Create(SavePath)))
                 bw.Write("server.test");
             using (ConnectionForm form = new ConnectionForm())
