@@ -126,6 +126,7 @@ namespace GameServer
                         SendAll(new byte[] { CharAvail, (byte)i });
                     }
             }
+            ((TcpClient)tcp).Close();
             Console.WriteLine("A client left.");
         }
 
