@@ -79,9 +79,7 @@ namespace GameServer
                 bw.Write(pid);
             lock (sync)
             {
-                bw.Write(Screen);
-                bw.Write(picture);
-                bw.Write(palette);
+                bw.Write(ScreenFrame());
                 for (int i = 0; i < pids.Length; i++)
                     if (holders[i] != null)
                         bw.Write(new byte[] { CharTaken, (byte)i });
@@ -161,12 +159,17 @@ namespace GameServer
             else if (type == 3)
             {
                 Draw();
-                MemoryStream ms = new MemoryStream();
-                ms.WriteByte(Screen);
-                ms.Write(picture, 0, picture.Length);
-                ms.Write(palette, 0, palette.Length);
-                SendAll(ms.ToArray());
+                SendAll(ScreenFrame());
             }
+        }
+
+        static byte[] ScreenFrame()
+        {
+            MemoryStream ms = new MemoryStream();
+            ms.WriteByte(Screen);
+            ms.Write(picture, 0, picture.Length);
+            ms.Write(palette, 0, palette.Length);
+            return ms.ToArray();
         }
 
         /// <summary>
