@@ -125,7 +125,7 @@ namespace FalloutClient.Tests
                 server.Out.Write(1u << 3);
                 server.Out.Write(Enumerable.Repeat((byte)5, 32).ToArray());
                 server.Out.Write(0u);
-                server.Out.Write(new uint[] { 1u << 7, 0, 0, 0, 0, 0, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray());
+                server.SendPaletteFlags(1u << 7, 0, 0, 0, 0, 0, 0, 0);
                 server.SendColor(Color.FromArgb(1, 2, 3));
                 Server.Pump(() => Pixel(form, 0, 63) == Color.FromArgb(1, 2, 3).ToArgb());
                 Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), Pixel(form, 0, 63));
@@ -149,7 +149,7 @@ namespace FalloutClient.Tests
                 server.SendScreen(pixels, Entry);
                 // Bit 3 of flag 1 is entry 35.
                 server.Out.Write((byte)DataTypeRecv.CompressedPalette);
-                server.Out.Write(new uint[] { 0, 1u << 3, 0, 0, 0, 0, 0, 0 }.SelectMany(BitConverter.GetBytes).ToArray());
+                server.SendPaletteFlags(0, 1u << 3, 0, 0, 0, 0, 0, 0);
                 server.SendColor(Color.FromArgb(9, 8, 7));
                 Server.Pump(() => Pixel(form, 1, 0) == Color.FromArgb(9, 8, 7).ToArgb());
                 Assert.Equal(Color.FromArgb(9, 8, 7).ToArgb(), Pixel(form, 1, 0));

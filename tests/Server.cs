@@ -89,6 +89,15 @@ namespace FalloutClient.Tests
                 this.SendColor(palette(i));
         }
 
+        /// <summary>
+        /// The eight flags of CompressedPalette: bit j of flag i is entry i*32+j.
+        /// </summary>
+        public void SendPaletteFlags(params uint[] flags)
+        {
+            foreach (uint flag in flags)
+                this.Out.Write(flag);
+        }
+
         public void SendColor(Color c)
         {
             this.Out.Write(new byte[] { c.R, c.G, c.B, 0 });
