@@ -47,17 +47,25 @@ namespace FalloutClient
         public readonly ControllableChar[] chars;
 
         /// <summary>
-        /// A type is published only when a full byte arrived; otherwise the one-byte read is issued
-        /// again.
+        /// A type is published when a full byte arrived. A read of no bytes means the server closed
+        /// the connection, and is published as Exit. A read ended by Close publishes nothing; the
+        /// stream comes as the read's state, since Close clears the field.
         /// </summary>
         private void RecieveData(IAsyncResult result)
         {
-            int count = this.stream.EndRead(result);
+            int count;
+            try
+            {
+                count = ((NetworkStream)result.AsyncState).EndRead(result);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
             if (count == 1)
                 this.waitingData = (DataTypeRecv)this.buffer[0];
             else
-                this.stream.BeginRead(this.buffer, 0, 1,
-                    this.RecieveData, null);
+                this.waitingData = DataTypeRecv.Exit;
         }
 
         /// <summary>
@@ -89,7 +97,7 @@ namespace FalloutClient
                     this.br.ReadUInt16());
             }
             this.stream.BeginRead(this.buffer, 0, 1,
-                this.RecieveData, null);
+                this.RecieveData, this.stream);
         }
 
         public void Close()
@@ -159,7 +167,7 @@ namespace FalloutClient
         {
             this.waitingData = DataTypeRecv.None;
             this.stream.BeginRead(this.buffer, 0, 1,
-                this.RecieveData, null);
+                this.RecieveData, this.stream);
         }
     }
 }

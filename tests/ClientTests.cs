@@ -251,6 +251,14 @@ namespace FalloutClient.Tests
                 Server.Pump(() => false, 200);
                 Assert.Equal("Available", State(0));
             }
+            // A server that closes without Exit ends as Exit does.
+            using (Server server = new Server(Server.Handshake(160, 32), true))
+            {
+                MainForm form = new MainForm(new Connection("127.0.0.1", server.Port));
+                form.Show();
+                Server.Pump(() => form.Text.EndsWith(": Server exited"));
+                Assert.EndsWith(": Server exited", form.Text);
+            }
         }
     }
 }
