@@ -127,20 +127,30 @@ namespace FalloutClient
 
         /// <summary>
         /// NetworkStream.Read may return fewer bytes than asked, so it loops until the buffer is
-        /// full.
+        /// full. A closed connection ends it with EndOfStreamException, as BinaryReader's reads do.
         /// </summary>
         public void Read(byte[] buffer)
         {
             int offset = 0;
             while (offset < buffer.Length)
-                offset += stream.Read(buffer, offset, buffer.Length - offset);
+            {
+                int count = stream.Read(buffer, offset, buffer.Length - offset);
+                if (count == 0)
+                    throw new EndOfStreamException();
+                offset += count;
+            }
         }
 
         public void Read(byte[] buffer, int offset, int length)
         {
             int position = 0;
             while (position < length)
-                position += stream.Read(buffer, offset + position, length - position);
+            {
+                int count = stream.Read(buffer, offset + position, length - position);
+                if (count == 0)
+                    throw new EndOfStreamException();
+                position += count;
+            }
         }
 
         public int ReadByte()

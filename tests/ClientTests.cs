@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -38,6 +39,21 @@ namespace FalloutClient.Tests
         static string State(int row)
         {
             return CharList().Items[row].SubItems[2].Text;
+        }
+
+        /// <summary>
+        /// Reads, as the timer does after a type byte, a message that the server cuts short by
+        /// closing the connection; returns what the read threw, or null if it didn't end.
+        /// </summary>
+        static Exception CutShort(Action<Connection> read)
+        {
+            using (Server server = new Server(Server.Handshake(64, 32).Concat(new byte[11]).ToArray(), true))
+            {
+                Connection connection = new Connection("127.0.0.1", server.Port);
+                Server.Pump(() => connection.WaitingData != DataTypeRecv.None);
+                Task task = Task.Run(() => read(connection));
+                return Record.Exception(() => task.Wait(5000))?.InnerException;
+            }
         }
 
         [Fact]
@@ -107,8 +123,8 @@ namespace FalloutClient.Tests
                 for (int i = 0; i < pixels.Length; i++)
                     Assert.Equal(Entry(pixels[i]).ToArgb(), Pixel(form, i % 64, i / 64));
             }
+            Assert.IsType<EndOfStreamException>(CutShort(c => c.Read(new byte[64 * 32])));
         }
-    
 
         [Fact]
         public void CompressedFrameChangesTheFlaggedRowsAndPaletteEntries()
@@ -135,6 +151,7 @@ namespace FalloutClient.Tests
                 Assert.Equal(Entry(0).ToArgb(), Pixel(form, 32, 4));
                 Assert.Equal(Entry(0).ToArgb(), Pixel(form, 32, 35));
             }
+            Assert.IsType<EndOfStreamException>(CutShort(c => c.Read(new byte[64], 0, 32)));
         }
 
         [Fact]
