@@ -79,22 +79,31 @@ namespace FalloutClient
             if (!int.TryParse(port, out p))
                 throw new ArgumentException("port");
             this.client = new TcpClient(address, p);
-            this.stream = this.client.GetStream();
-            this.br = new BinaryReader(this.stream);
-            this.bw = new BinaryWriter(this.stream);
-            this.width = this.br.ReadInt16();
-            this.height = this.br.ReadInt16();
-            if (this.width <= 0 || this.height <= 0)
-                throw new InvalidDataException("Invalid screen size");
-            // Read from the stream directly so that -1 marks a closed connection.
-            int charCount = this.stream.ReadByte();
-            if (charCount < 0)
-                throw new EndOfStreamException();
-            this.chars = new ControllableChar[charCount];
-            for (int i = 0; i < this.chars.Length; i++)
+            try
             {
-                this.chars[i] = new ControllableChar(
-                    this.br.ReadUInt16());
+                this.stream = this.client.GetStream();
+                this.br = new BinaryReader(this.stream);
+                this.bw = new BinaryWriter(this.stream);
+                this.width = this.br.ReadInt16();
+                this.height = this.br.ReadInt16();
+                if (this.width <= 0 || this.height <= 0)
+                    throw new InvalidDataException("Invalid screen size");
+                // Read from the stream directly so that -1 marks a closed connection.
+                int charCount = this.stream.ReadByte();
+                if (charCount < 0)
+                    throw new EndOfStreamException();
+                this.chars = new ControllableChar[charCount];
+                for (int i = 0; i < this.chars.Length; i++)
+                {
+                    this.chars[i] = new ControllableChar(
+                        this.br.ReadUInt16());
+                }
+            }
+            catch
+            {
+                // A failed handshake closes the connection before the error reaches the caller.
+                this.client.Close();
+                throw;
             }
             this.stream.BeginRead(this.buffer, 0, 1,
                 this.RecieveData, this.stream);
