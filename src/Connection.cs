@@ -119,19 +119,25 @@ namespace FalloutClient
             client = null;
         }
 
+        /// <summary>
+        /// After Close the windows may still send input; it is dropped, as no server reads it.
+        /// </summary>
         public void WriteDataType(DataTypeSend type)
         {
-            this.stream.WriteByte((byte)type);
+            if (this.stream != null)
+                this.stream.WriteByte((byte)type);
         }
 
         public void WriteByte(byte b)
         {
-            this.bw.Write(b);
+            if (this.stream != null)
+                this.bw.Write(b);
         }
 
         public void WriteInt16(Int16 value)
         {
-            this.bw.Write(value);
+            if (this.stream != null)
+                this.bw.Write(value);
         }
 
         /// <summary>

@@ -267,6 +267,8 @@ namespace FalloutClient.Tests
                 Assert.EndsWith(": Server exited", form.Text);
                 Server.Pump(() => false, 200);
                 Assert.Equal("Available", State(0));
+                // A click after it is dropped.
+                Server.Raise(Picture(form), "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
             }
             // A server that closes without Exit ends as Exit does.
             using (Server server = new Server(Server.Handshake(160, 32), true))
