@@ -136,12 +136,12 @@ namespace FalloutClient
                 // bit 3 of flag 1 is entry 35.
                 case DataTypeRecv.CompressedPalette:
                     {
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < compPaletteFlags.Length; i++)
                         {
                             compPaletteFlags[i] = connection.ReadUInt();
                         }
                         ColorPalette pal = bmp.Palette;
-                        for (int i = 0; i < 8; i++)
+                        for (int i = 0; i < compPaletteFlags.Length; i++)
                         {
                             if (compPaletteFlags[i] == 0)
                                 continue;
