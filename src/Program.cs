@@ -14,8 +14,7 @@ namespace FalloutClient
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
-            ConnectionForm cf = new ConnectionForm();
-            Application.Run(cf);
+            Application.Run(new ConnectionForm());
             // The main form opens only when the connection form closed after a successful connect;
             // closing it any other way ends the program.
             if (ConnectionForm.Result != null)
