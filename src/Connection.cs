@@ -141,19 +141,12 @@ namespace FalloutClient
         }
 
         /// <summary>
-        /// NetworkStream.Read may return fewer bytes than asked, so it loops until the buffer is
-        /// full. A closed connection ends it with EndOfStreamException, as BinaryReader's reads do.
+        /// NetworkStream.Read may return fewer bytes than asked, so the reads loop until all are
+        /// in. A closed connection ends them with EndOfStreamException, as BinaryReader's reads do.
         /// </summary>
         public void Read(byte[] buffer)
         {
-            int offset = 0;
-            while (offset < buffer.Length)
-            {
-                int count = stream.Read(buffer, offset, buffer.Length - offset);
-                if (count == 0)
-                    throw new EndOfStreamException();
-                offset += count;
-            }
+            this.Read(buffer, 0, buffer.Length);
         }
 
         public void Read(byte[] buffer, int offset, int length)
